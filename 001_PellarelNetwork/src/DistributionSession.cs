@@ -271,7 +271,7 @@ namespace Pellarel.Network
         /// </summary>
         /// <param name="server">Local server instance.</param>
         /// <param name="typesToRegister">Type names to be registered for the distribution.</param>
-        public static void Initialize(NetServer server, Type[] typesToRegister)
+        public static void Initialize(NetServer server, params Type[] typesToRegister)
         {
             Server = server;
             serverReadBuffer = Server.CreateBuffer();
@@ -291,7 +291,7 @@ namespace Pellarel.Network
         /// </summary>
         /// <param name="client">Local client instance.</param>
         /// <param name="typesToRegister">Type names to be registered for the distribution.</param>
-        public static void Initialize(NetClient client, Type[] typesToRegister)
+        public static void Initialize(NetClient client, params Type[] typesToRegister)
         {
             Client = client;
             CreateClientBuffers();
@@ -314,7 +314,7 @@ namespace Pellarel.Network
         /// <param name="client">Local Client instance</param>
         /// <param name="server">Local Server instance</param>
         /// <param name="typesToRegister">Type names to be registered for the distribution.</param>
-        public static void Initialize(NetServer server, NetClient client, Type[] typesToRegister)
+        public static void Initialize(NetServer server, NetClient client, params Type[] typesToRegister)
         {
             Server = server;
             Client = client;
