@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+
+namespace Pellarel.Xna.Interfaces
+{
+    public interface IUpdatable
+    {
+        void Update(GameTime gameTime);
+    }
+}
