@@ -13,6 +13,8 @@ using Pellarel.Xna.Debug;
 using Pellarel.Xna.Interfaces;
 using Pellarel.Outcast.Debuging;
 using Pellarel.Outcast.Network;
+// MonoGame has a KeyboardInput of its own in Microsoft.Xna.Framework.Input.
+using KeyboardInput = Pellarel.Xna.KeyboardInput;
 
 namespace Pellarel.Outcast
 {
@@ -310,7 +312,7 @@ namespace Pellarel.Outcast
 
             // This subscription happens only once, because CreateClient returns early when a
             // client already exists.
-            DistributionSession.ServerDataRecieved += DistributionSession_ServerDataRecieved;
+            DistributionSession.ClientDataRecieved += DistributionSession_ServerDataRecieved;
 
             // The spawn is queued on the storyboard and runs once the timeline's time has passed,
             // not immediately.
