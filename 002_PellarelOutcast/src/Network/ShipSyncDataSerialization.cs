@@ -41,16 +41,16 @@ namespace Pellarel.Outcast.Network
         {
             ShipSyncData syncData = new ShipSyncData();
 
-            syncData.MovementState = (MovementState)readBuffer.ReadUInt32();
-            syncData.Rotation = readBuffer.ReadSingle();
-            syncData.Direction = readBuffer.ReadSingle();
-            syncData.Acceleration = readBuffer.ReadSingle();
-            float velocityY = readBuffer.ReadSingle();
-            float velocityX = readBuffer.ReadSingle();
-            syncData.Velocity = new Microsoft.Xna.Framework.Vector2(velocityX, velocityY);
-            float positionY = readBuffer.ReadSingle();
             float positionX = readBuffer.ReadSingle();
+            float positionY = readBuffer.ReadSingle();
             syncData.Position = new Microsoft.Xna.Framework.Vector2(positionX, positionY);
+            float velocityX = readBuffer.ReadSingle();
+            float velocityY = readBuffer.ReadSingle();
+            syncData.Velocity = new Microsoft.Xna.Framework.Vector2(velocityX, velocityY);
+            syncData.Acceleration = readBuffer.ReadSingle();
+            syncData.Direction = readBuffer.ReadSingle();
+            syncData.Rotation = readBuffer.ReadSingle();
+            syncData.MovementState = (MovementState)readBuffer.ReadUInt32();
 
 
             return syncData;
