@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Lidgren.Network;
+using Microsoft.Xna.Framework;
 using Pellarel.Network;
 using Pellarel.Network.Serialization.Types;
 using Xunit;
@@ -83,6 +84,16 @@ namespace Pellarel.Tests
             NetClient client = new NetClient(new NetConfiguration("Pellarel.Tests"));
             client.Start();
             return Join(client);
+        }
+
+        /// <summary>
+        /// <para>
+        /// Game time at ms since the start.
+        /// </para>
+        /// </summary>
+        public static GameTime At(double ms)
+        {
+            return new GameTime(TimeSpan.FromMilliseconds(ms), TimeSpan.FromMilliseconds(16));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -11,11 +10,6 @@ namespace Pellarel.Tests
 {
     public class XnaTests
     {
-        private static GameTime At(double ms)
-        {
-            return new GameTime(TimeSpan.FromMilliseconds(ms), TimeSpan.FromMilliseconds(16));
-        }
-
         [Fact]
         public void CollisionBindingAnswersBothWaysUntilRemoved()
         {
@@ -43,16 +37,16 @@ namespace Pellarel.Tests
         public void KeyIsPressedOnlyOnTheFirstUpdateItIsDown()
         {
             KeyboardInput input = new KeyboardInput(new KeyboardState(), new Keys[] { Keys.Space });
-            input.Update(new KeyboardState(Keys.Space, Keys.A), At(16));
+            input.Update(new KeyboardState(Keys.Space, Keys.A), TestSession.At(16));
             Assert.True(input.IsPressed(Keys.Space));
             Assert.False(input.IsDown(Keys.A));
             Assert.False(input.IsUp(Keys.A));
 
-            input.Update(new KeyboardState(Keys.Space), At(32));
+            input.Update(new KeyboardState(Keys.Space), TestSession.At(32));
             Assert.True(input.IsDown(Keys.Space));
             Assert.False(input.IsPressed(Keys.Space));
 
-            input.Update(new KeyboardState(), At(48));
+            input.Update(new KeyboardState(), TestSession.At(48));
             Assert.True(input.IsUp(Keys.Space));
         }
 
@@ -61,7 +55,7 @@ namespace Pellarel.Tests
         {
             int runs = 0;
             foreach (double ms in new double[] { 0, 50, 99, 100 })
-                Timer.Run("XnaTests.Timer", At(ms), 100, () => runs++);
+                Timer.Run("XnaTests.Timer", TestSession.At(ms), 100, () => runs++);
             Assert.Equal(2, runs);
         }
 
@@ -71,12 +65,12 @@ namespace Pellarel.Tests
             int runs = 0;
             Storyboard storyboard = new Storyboard();
             storyboard.Add(new ActionTimeline(1000, () => runs++));
-            storyboard.Update(At(5000));
-            storyboard.Update(At(5999));
+            storyboard.Update(TestSession.At(5000));
+            storyboard.Update(TestSession.At(5999));
             Assert.Equal(0, runs);
 
-            storyboard.Update(At(6000));
-            storyboard.Update(At(9000));
+            storyboard.Update(TestSession.At(6000));
+            storyboard.Update(TestSession.At(9000));
             Assert.Equal(1, runs);
         }
     }
