@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lidgren.Network;
 using Pellarel.Network;
+using Pellarel.Network.Example;
 using Pellarel.Network.Serialization;
 using Pellarel.Network.Serialization.Types;
 using Xunit;
@@ -23,9 +24,9 @@ namespace Pellarel.Tests
         [Fact]
         public void InitializeRegistersTypesLatencyObjectAndStringSerializer()
         {
-            using (TestSession session = new TestSession(typeof(Sample)))
+            using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
-                Assert.IsType<Sample>(DistributionSession.CreateObject<Sample>());
+                Assert.IsType<ExampleObject>(DistributionSession.CreateObject<ExampleObject>());
                 Assert.IsType<NetLatencyObject>(DistributionSession.CreateObject<NetLatencyObject>());
                 Assert.IsType<DistributableStringSerializer>(DistributionSerializer.CustomTypesForSerialization[typeof(DistributableString)]);
             }
@@ -34,74 +35,74 @@ namespace Pellarel.Tests
         [Fact]
         public void DistributedObjectIsEchoedAndCreatedByKeyOnOtherClients()
         {
-            using (TestSession session = new TestSession(typeof(Sample)))
+            using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
                 Dictionary<int, DistributableObject> other = session.JoinNew();
-                Sample sample = new Sample();
-                DistributionSession.DistributeObject(sample);
-                Assert.False(sample.IsDistributed);
+                ExampleObject example = new ExampleObject();
+                DistributionSession.DistributeObject(example);
+                Assert.False(example.IsDistributed);
 
-                Assert.True(session.Pump(() => sample.IsDistributed && other.ContainsKey(sample.Key)));
-                Assert.IsType<Sample>(other[sample.Key]);
+                Assert.True(session.Pump(() => example.IsDistributed && other.ContainsKey(example.Key)));
+                Assert.IsType<ExampleObject>(other[example.Key]);
             }
         }
 
         [Fact]
         public void PropertyTakesEffectOnlyWhenTheServerEchoesIt()
         {
-            using (TestSession session = new TestSession(typeof(Sample)))
+            using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
                 Dictionary<int, DistributableObject> other = session.JoinNew();
-                Sample sample = DistributionSession.CreateObject<Sample>();
-                sample.Number = 7;
-                Assert.Equal(0, sample.Number);
+                ExampleObject example = DistributionSession.CreateObject<ExampleObject>();
+                example.Number = 7;
+                Assert.Equal(0, example.Number);
 
-                Assert.True(session.Pump(() => sample.Number == 7));
-                Assert.True(session.Pump(() => other.ContainsKey(sample.Key) && ((Sample)other[sample.Key]).Number == 7));
+                Assert.True(session.Pump(() => example.Number == 7));
+                Assert.True(session.Pump(() => other.ContainsKey(example.Key) && ((ExampleObject)other[example.Key]).Number == 7));
             }
         }
 
         [Fact]
         public void DisposeRemovesTheObjectEverywhere()
         {
-            using (TestSession session = new TestSession(typeof(Sample)))
+            using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
                 Dictionary<int, DistributableObject> other = session.JoinNew();
-                Sample sample = DistributionSession.CreateObject<Sample>();
-                Assert.True(session.Pump(() => other.ContainsKey(sample.Key)));
+                ExampleObject example = DistributionSession.CreateObject<ExampleObject>();
+                Assert.True(session.Pump(() => other.ContainsKey(example.Key)));
 
-                DistributionSession.Dispose(sample);
-                Assert.False(DistributionSession.DistributableObjects.ContainsKey(sample.Key));
-                Assert.True(session.Pump(() => !other.ContainsKey(sample.Key)));
+                DistributionSession.Dispose(example);
+                Assert.False(DistributionSession.DistributableObjects.ContainsKey(example.Key));
+                Assert.True(session.Pump(() => !other.ContainsKey(example.Key)));
             }
         }
 
         [Fact]
         public void LateClientReceivesObjectsWithCurrentValues()
         {
-            using (TestSession session = new TestSession(typeof(Sample)))
+            using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
-                Sample sample = DistributionSession.CreateObject<Sample>();
-                sample.Number = 5;
-                sample.Text = new DistributableString("late");
-                Assert.True(session.Pump(() => sample.Number == 5));
+                ExampleObject example = DistributionSession.CreateObject<ExampleObject>();
+                example.Number = 5;
+                example.Text = new DistributableString("late");
+                Assert.True(session.Pump(() => example.Number == 5));
 
                 Dictionary<int, DistributableObject> late = session.JoinNew();
-                Assert.True(session.Pump(() => late.ContainsKey(sample.Key)));
-                Assert.Equal(5, ((Sample)late[sample.Key]).Number);
-                Assert.Equal("late", ((Sample)late[sample.Key]).Text.ToString());
+                Assert.True(session.Pump(() => late.ContainsKey(example.Key)));
+                Assert.Equal(5, ((ExampleObject)late[example.Key]).Number);
+                Assert.Equal("late", ((ExampleObject)late[example.Key]).Text.ToString());
             }
         }
 
         [Fact]
         public void CustomTypeGoesThroughItsSerializer()
         {
-            using (TestSession session = new TestSession(typeof(Sample)))
+            using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
-                Sample sample = DistributionSession.CreateObject<Sample>();
-                sample.Text = new DistributableString("custom");
-                Assert.True(session.Pump(() => sample.Text.Characters != null));
-                Assert.Equal("custom", sample.Text.ToString());
+                ExampleObject example = DistributionSession.CreateObject<ExampleObject>();
+                example.Text = new DistributableString("custom");
+                Assert.True(session.Pump(() => example.Text.Characters != null));
+                Assert.Equal("custom", example.Text.ToString());
             }
         }
 
@@ -128,7 +129,7 @@ namespace Pellarel.Tests
         [Fact]
         public void UnregisteredTypeIsRefused()
         {
-            DistributionSession.Initialize(new NetClient(new NetConfiguration("Pellarel.Tests")), typeof(Sample));
+            DistributionSession.Initialize(new NetClient(new NetConfiguration("Pellarel.Tests")), typeof(ExampleObject));
             Assert.Throws<DistributableObjectException>(() => DistributionSession.CreateObject<Unregistered>());
             Assert.Throws<DistributableObjectException>(() => DistributionSession.DistributeObject(new Unregistered()));
             Assert.Throws<DistributableObjectException>(() => DistributionSession.RegisterClass(typeof(string)));
@@ -139,8 +140,8 @@ namespace Pellarel.Tests
         {
             DistributionSession.Client = null;
             DistributionSession.Server = null;
-            Assert.Throws<DistributableObjectException>(() => DistributionSession.CreateObject<Sample>());
-            Assert.Throws<DistributableObjectException>(() => DistributionSession.DistributeObject(new Sample()));
+            Assert.Throws<DistributableObjectException>(() => DistributionSession.CreateObject<ExampleObject>());
+            Assert.Throws<DistributableObjectException>(() => DistributionSession.DistributeObject(new ExampleObject()));
             Assert.Throws<DistributableObjectException>(() => DistributionSession.ClientUpdate());
             Assert.Throws<DistributableObjectException>(() => DistributionSession.ServerUpdate());
         }
@@ -148,7 +149,7 @@ namespace Pellarel.Tests
         [Fact]
         public void UnknownPropertyNameIsRefused()
         {
-            Assert.Throws<DistributableObjectException>(() => DistributableProperty<int>.Register("Missing", new Sample(), NetChannel.ReliableInOrder1));
+            Assert.Throws<DistributableObjectException>(() => DistributableProperty<int>.Register("Missing", new ExampleObject(), NetChannel.ReliableInOrder1));
         }
 
         [Fact]

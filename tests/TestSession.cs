@@ -4,7 +4,6 @@ using System.Threading;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Pellarel.Network;
-using Pellarel.Network.Serialization.Types;
 using Xunit;
 
 // DistributionSession is static: the tests run one after another.
@@ -12,32 +11,6 @@ using Xunit;
 
 namespace Pellarel.Tests
 {
-    public class Sample : DistributableObject
-    {
-        private DistributableProperty<int> _number;
-        private DistributableProperty<DistributableString> _text;
-
-        public Sample() : base()
-        {
-            _number = DistributableProperty<int>.Register("Number", this, NetChannel.ReliableInOrder1);
-            _text = DistributableProperty<DistributableString>.Register("Text", this, NetChannel.ReliableInOrder1);
-        }
-
-        [Distribute]
-        public int Number
-        {
-            get { return _number.GetValue(); }
-            set { _number.SetValue(value); }
-        }
-
-        [Distribute]
-        public DistributableString Text
-        {
-            get { return _text.GetValue(); }
-            set { _text.SetValue(value); }
-        }
-    }
-
     /// <summary>
     /// <para>
     /// A DistributionSession over a real NetServer on this machine and clients that find it as the programs do:
