@@ -19,6 +19,29 @@ namespace Pellarel.Tests
     {
     }
 
+    public enum Mode
+    {
+        Off,
+        On
+    }
+
+    public class WithEnum : DistributableObject
+    {
+        private DistributableProperty<Mode> _mode;
+
+        public WithEnum() : base()
+        {
+            _mode = DistributableProperty<Mode>.Register("Mode", this, NetChannel.ReliableInOrder1);
+        }
+
+        [Distribute]
+        public Mode Mode
+        {
+            get { return _mode.GetValue(); }
+            set { _mode.SetValue(value); }
+        }
+    }
+
     public class NetworkTests
     {
         [Fact]
@@ -50,7 +73,7 @@ namespace Pellarel.Tests
         [Fact]
         public void PropertyTakesEffectOnlyWhenTheServerEchoesIt()
         {
-            using (TestSession session = new TestSession(typeof(ExampleObject)))
+            using (TestSession session = new TestSession(typeof(ExampleObject), typeof(WithEnum)))
             {
                 Dictionary<int, DistributableObject> other = session.JoinNew();
                 ExampleObject example = DistributionSession.CreateObject<ExampleObject>();
@@ -59,6 +82,15 @@ namespace Pellarel.Tests
 
                 Assert.True(session.Pump(() => example.Number == 7));
                 Assert.True(session.Pump(() => other.ContainsKey(example.Key) && ((ExampleObject)other[example.Key]).Number == 7));
+
+                // An int-based enum, and an update that arrives before its object is known.
+                WithEnum withEnum = DistributionSession.CreateObject<WithEnum>();
+                withEnum.Mode = Mode.On;
+                ExampleObject unknown = new ExampleObject();
+                unknown.Key = 12345;
+                unknown.Number = 3;
+                Assert.True(session.Pump(() => withEnum.Mode == Mode.On));
+                Assert.True(session.Pump(() => other.ContainsKey(unknown.Key) && ((ExampleObject)other[unknown.Key]).Number == 3));
             }
         }
 

@@ -54,7 +54,7 @@ namespace Pellarel.Network
                 else if (propertyInfo.PropertyType.Equals(typeof(Microsoft.Xna.Framework.Vector2)))
                     XnaSerialization.Write(sendBuffer, (Microsoft.Xna.Framework.Vector2)newValue);
                 else if (propertyInfo.PropertyType.IsEnum)
-                    sendBuffer.Write((uint)newValue);
+                    sendBuffer.Write((uint)Convert.ToInt64(newValue));
                 else
                     throw new DistributableObjectException("Cannot serialize type of " + propertyInfo.PropertyType.Name);
             }
@@ -80,6 +80,8 @@ namespace Pellarel.Network
                 if (!dict.TryGetValue(key, out objToUpdate)) {
                     //create new object of the given type
                     objToUpdate = Activator.CreateInstance(propInfo.ReflectedType) as DistributableObject;
+                    objToUpdate.Key = key;
+                    dict.Add(objToUpdate.Key, objToUpdate);
                 }
                 objToUpdate.Distribute = false;     // disable redistribution of the object
                 object newValue;
@@ -108,7 +110,7 @@ namespace Pellarel.Network
                 else if (propInfo.PropertyType.Equals(typeof(string)))
                     newValue = readBuffer.ReadString();
                 else if (propInfo.PropertyType.IsEnum)
-                    newValue = readBuffer.ReadUInt32();
+                    newValue = Enum.ToObject(propInfo.PropertyType, readBuffer.ReadUInt32());
                 else
                     throw new DistributableObjectException("Cannot deserialize type of " + propInfo.PropertyType.Name);
                 propInfo.SetValue(objToUpdate, newValue, null);

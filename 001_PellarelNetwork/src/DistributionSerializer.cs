@@ -95,7 +95,7 @@ namespace Pellarel.Network.Serialization
                 else if (propertyInfo.PropertyType.Equals(typeof(string)))
                     sendBuffer.Write((string)newValue);
                 else if (propertyInfo.PropertyType.IsEnum)  //Treat Enumeration types with uint32 datatype
-                    sendBuffer.Write((uint)newValue);
+                    sendBuffer.Write((uint)Convert.ToInt64(newValue));
                 else
                 {
                     IDataTypeSerialization serializer;
@@ -150,7 +150,11 @@ namespace Pellarel.Network.Serialization
                 {
                     DistributableObject obj;
                     if(!dict.TryGetValue(objKey, out obj))
+                    {
                         obj = Activator.CreateInstance(propertyInfo.ReflectedType) as DistributableObject;
+                        obj.Key = objKey;
+                        dict.Add(obj.Key, obj);
+                    }
 
                     obj.Distribute = false;
 
@@ -178,7 +182,7 @@ namespace Pellarel.Network.Serialization
                     else if(propertyInfo.PropertyType.Equals(typeof(string)))
                         value = readBuffer.ReadString();
                     else if (propertyInfo.PropertyType.IsEnum) //Treat Enumeration types with uint32 datatype
-                        value = readBuffer.ReadUInt32();
+                        value = Enum.ToObject(propertyInfo.PropertyType, readBuffer.ReadUInt32());
                     else
                     {
                         IDataTypeSerialization serializer;
