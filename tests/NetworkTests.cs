@@ -132,9 +132,9 @@ namespace Pellarel.Tests
             using (TestSession session = new TestSession(typeof(ExampleObject)))
             {
                 ExampleObject example = DistributionSession.CreateObject<ExampleObject>();
-                example.Text = new DistributableString("custom");
+                example.Text = new DistributableString("custom \u03a9");
                 Assert.True(session.Pump(() => example.Text.Characters != null));
-                Assert.Equal("custom", example.Text.ToString());
+                Assert.Equal("custom \u03a9", example.Text.ToString());
             }
         }
 

@@ -22,7 +22,7 @@ namespace Pellarel.Network.Serialization.Types
                 {
                     sendBuffer.Write(dstr.Characters.Length);
                     foreach (char c in dstr.Characters)
-                        sendBuffer.Write((byte)c);
+                        sendBuffer.Write((ushort)c);
                 }
                 else
                     sendBuffer.Write(0);
@@ -41,13 +41,13 @@ namespace Pellarel.Network.Serialization.Types
         public object ReadData(ref NetBuffer readBuffer)
         {
             int size = readBuffer.ReadInt32();
-            if (size < 0 || size > (readBuffer.LengthBits - readBuffer.Position) / 8)
+            if (size < 0 || size > (readBuffer.LengthBits - readBuffer.Position) / 16)
                 throw new InvalidOperationException("Invalid DistributableString length " + size);
             
             DistributableString dstr = new DistributableString();
             dstr.Characters = new char[size];
             for (int i = 0; i < size; i++)
-                dstr.Characters[i] = (char)readBuffer.ReadByte();
+                dstr.Characters[i] = (char)readBuffer.ReadUInt16();
             
             return dstr;
         }
