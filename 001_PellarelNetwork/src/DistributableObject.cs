@@ -81,7 +81,7 @@ namespace Pellarel.Network
             this.Distribute = true;
 
             //Implicit key from hash
-            this.Key = DateTime.Now.GetHashCode();
+            this.Key = Guid.NewGuid().GetHashCode();
         }
 
         /// <summary>
