@@ -152,8 +152,9 @@ namespace Pellarel.Outcast
             }
 
 
-            // The input tracker is refreshed inside this block, after the key checks above. Those
-            // checks therefore read the state captured on the previous run of this block.
+            // The input tracker is refreshed on every frame, after the key checks above. Those
+            // checks therefore read the state captured on the previous frame.
+            input.Update(Keyboard.GetState(), gameTime);
             Timer.Run("Update.Client", gameTime, 16.6f, () =>
             {
                 if (DistributionSession.Client != null)
@@ -167,7 +168,6 @@ namespace Pellarel.Outcast
                     }
                 }
 
-                input.Update(Keyboard.GetState(), gameTime);
                 storyboard.Update(gameTime);
             });
 
