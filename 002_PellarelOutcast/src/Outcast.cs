@@ -312,14 +312,14 @@ namespace Pellarel.Outcast
 
             // This subscription happens only once, because CreateClient returns early when a
             // client already exists.
-            DistributionSession.ClientDataRecieved += DistributionSession_ServerDataRecieved;
+            DistributionSession.ClientDataRecieved += DistributionSession_ClientDataRecieved;
 
             // The spawn is queued on the storyboard and runs once the timeline's time has passed,
             // not immediately.
             CreateGameObjects();
         }
 
-        private void DistributionSession_ServerDataRecieved(object sender, NetworkDataRecievedEventArgs e)
+        private void DistributionSession_ClientDataRecieved(object sender, NetworkDataRecievedEventArgs e)
         {
             // When a server is discovered, the client connects to the endpoint read from the
             // message buffer.
