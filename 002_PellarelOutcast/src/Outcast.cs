@@ -226,11 +226,11 @@ namespace Pellarel.Outcast
 
             // All distributed objects are drawn, both local and received, but only those that
             // implement IRenderable.
-            foreach (var m in DistributionSession.DistributableObjects.Values)
+            foreach (var entity in DistributionSession.DistributableObjects.Values)
             {
-                var t = m as IRenderable;
-                if (t != null)
-                    t.Draw(spriteBatch);
+                var renderable = entity as IRenderable;
+                if (renderable != null)
+                    renderable.Draw(spriteBatch);
             }
 
             spriteBatch.End();
